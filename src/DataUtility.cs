@@ -225,12 +225,10 @@ namespace FastqParser
                 System.Data.DataRow row = dt.NewRow();
                 List<string> items = values[i1];
                 foreach (var item in items) {
-                    // Empty or null items are skipped without advancing the index, so later values
-                    // shift left into earlier columns.
                     if (!string.IsNullOrEmpty(item)) { 
                         row[i2] = item;
-                        i2++;
                     }
+                    i2++;
                 }
                 dt.Rows.Add(row);
             }
@@ -519,10 +517,8 @@ namespace FastqParser
 
         public static Microsoft.Office.Interop.Excel.Range CleanRange(Microsoft.Office.Interop.Excel.Range range) {
             int rows = range.Rows.Count;
-            // The index is stepped back after a delete because the rows below shift up. The last
-            // row (i == rows) and last column are never checked or trimmed, since both loops use
-            // "<".
-            for (int i = 1; i < rows; i++) {
+            // The index is stepped back after a delete because the rows below shift up.
+            for (int i = 1; i <= rows; i++) {
                 Microsoft.Office.Interop.Excel.Range cell = range.Cells[i, 1];
                 if (Convert.ToString(cell.Value2) == null) {
                     range[i, range.Columns.Count].EntireRow.Delete(null);
@@ -530,8 +526,8 @@ namespace FastqParser
                     rows--;
                 }
             }
-            for (int i = 1; i < range.Rows.Count; i++) {
-                for (int j = 1; j < range.Columns.Count; j++) {
+            for (int i = 1; i <= range.Rows.Count; i++) {
+                for (int j = 1; j <= range.Columns.Count; j++) {
                     object cell = range.Cells[i, j].Value2;
                     // Each cell is rewritten as trimmed text with '-' replaced by '.', so numeric
                     // and date cells become strings.
