@@ -136,7 +136,7 @@ namespace FastqParser
             bool isHeaderSet = false;
             string line = "";
 
-            var rdr = new StreamReader(TabFile);
+            using var rdr = new StreamReader(TabFile);
             while (!rdr.EndOfStream) {
                 if (!isHeaderSet) {
                     if (useHeader) {
@@ -190,7 +190,7 @@ namespace FastqParser
                 dt.Columns.Add(colname);
             }
 
-            var rdr = new StreamReader(TabFile);
+            using var rdr = new StreamReader(TabFile);
             string line;
             while (!rdr.EndOfStream) {
                 line = (((StreamReader)(rdr)).ReadLine()).Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&").TrimEnd('\t');
@@ -248,7 +248,7 @@ namespace FastqParser
                 dt.Columns.Add(colname);
             }
 
-            var rdr = new StreamReader(TabFile);
+            using var rdr = new StreamReader(TabFile);
             string val;
             string key = null;
             bool isFirstLine = true;
@@ -280,11 +280,12 @@ namespace FastqParser
                 }
             }
 
-            // Flushes the last record. For an empty file this still adds one row with a null key
-            // and an empty sequence.
+            // Flushes the last record; an empty file adds none.
             DataRow rowlast = dt.NewRow();
             rowlast.ItemArray = new object[] { key, sb.ToString() };
-            dt.Rows.Add(rowlast);
+            if (key != null || sb.Length > 0) {
+                dt.Rows.Add(rowlast);
+            }
             sb.Clear();
 
             rdr.Close();
@@ -298,7 +299,7 @@ namespace FastqParser
             bool isHeaderSet = false;
             string line = "";
 
-            var rdr = new StreamReader(TabFile);
+            using var rdr = new StreamReader(TabFile);
             while (!rdr.EndOfStream) {
                 if (!isHeaderSet) {
                     if (useHeader) {
@@ -379,9 +380,9 @@ namespace FastqParser
 
         public static DataTable ParsePacBioFastQToDataTable(string fastqFile) {
 
-            FileStream fsIn = new FileStream(fastqFile, FileMode.Open);
-            BufferedStream bstmIn = new BufferedStream(fsIn);
-            var rdr = new StreamReader(bstmIn);
+            using FileStream fsIn = new FileStream(fastqFile, FileMode.Open, FileAccess.Read);
+            using BufferedStream bstmIn = new BufferedStream(fsIn);
+            using var rdr = new StreamReader(bstmIn);
 
             DataTable dt = new DataTable("fastq");
             dt.Columns.Add("header", typeof(string));
