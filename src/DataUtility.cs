@@ -143,7 +143,7 @@ namespace FastqParser
                         // The first line gives the column names after XML entity unescaping;
                         // "&amp;" is replaced last so a "&amp;lt;" in the text yields "&lt;" and
                         // is not turned into "<".
-                        line = (((StreamReader)(rdr)).ReadLine()).Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&");
+                        line = rdr.ReadLine().Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&");
                         foreach (var colname in line.TrimEnd('\t').Split('\t')) {
                             dt.Columns.Add(colname);
                         }
@@ -156,7 +156,7 @@ namespace FastqParser
                     isHeaderSet = true;
                 }
                 else { 
-                    line = (((StreamReader)(rdr)).ReadLine()).Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&").TrimEnd('\t');
+                    line = rdr.ReadLine().Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&").TrimEnd('\t');
                     if (!string.IsNullOrEmpty(line)) {
                         // Result lines carrying "no hits found" in any case are dropped. A line
                         // with more tab fields than columns throws on row[j].
@@ -193,7 +193,7 @@ namespace FastqParser
             using var rdr = new StreamReader(TabFile);
             string line;
             while (!rdr.EndOfStream) {
-                line = (((StreamReader)(rdr)).ReadLine()).Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&").TrimEnd('\t');
+                line = rdr.ReadLine().Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&").TrimEnd('\t');
                 if (!string.IsNullOrEmpty(line)) {
                     List<string> items = line.Split(new char[] { '\t' }).ToList();
                     //copy values into the new row
@@ -306,7 +306,7 @@ namespace FastqParser
                         // Beyond unescaping, this header renames "16rRNA" to "Taxonomy" and
                         // "classs" to "class". Data lines here are not unescaped, unlike the
                         // DataSet variant.
-                        line = (((StreamReader)(rdr)).ReadLine()).Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&").Replace("16rRNA", "Taxonomy").Replace("classs", "class");
+                        line = rdr.ReadLine().Replace("&lt;", "<").Replace("&gt;", ">").Replace("&apos;", "'").Replace("&amp;", "&").Replace("16rRNA", "Taxonomy").Replace("classs", "class");
                         foreach (var colname in line.TrimEnd('\t').Split('\t')) {
                             dt.Columns.Add(colname);
                         }
@@ -319,7 +319,7 @@ namespace FastqParser
                     isHeaderSet = true;
                 }
                 else {
-                    line = (((StreamReader)(rdr)).ReadLine()).TrimEnd('\t');
+                    line = rdr.ReadLine().TrimEnd('\t');
                     
                     if (!string.IsNullOrEmpty(line)) {
                         if (!line.ToLower().Contains("no hits found")) {
