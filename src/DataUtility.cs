@@ -488,29 +488,28 @@ namespace FastqParser
 
         public static DataTable ExcelRangeToDataTable(Microsoft.Office.Interop.Excel.Range range, bool TopRowAsFields) {
             System.Data.DataTable dt = new System.Data.DataTable();
-            int rCt = 1;
-            int cCt = 1;
+            int colIndex = 1;
+            int rowIndex = 1;
 
             if (TopRowAsFields) {
-                // Cells is indexed [row, column], so cCt holds the row and rCt the column despite
-                // their names. Header names are read across row 1 until the first empty cell.
-                while (range.Cells[cCt, rCt].Value2 != null) {
-                    dt.Columns.Add(range.Cells[cCt, rCt].Value2);
-                    rCt++;
+                // Header names are read across row 1 until the first empty cell.
+                while (range.Cells[rowIndex, colIndex].Value2 != null) {
+                    dt.Columns.Add(range.Cells[rowIndex, colIndex].Value2);
+                    colIndex++;
                 }
-                cCt = 2;
-                rCt = 1;
+                rowIndex = 2;
+                colIndex = 1;
             }
 
             // Data rows stop at the first row whose first cell is empty, so rows after a gap are
             // not loaded. Only as many columns as there are headers are read.
-            while (range.Cells[cCt, 1].Value2 != null) {
+            while (range.Cells[rowIndex, 1].Value2 != null) {
                 DataRow row = dt.NewRow();
 
-                for (rCt = 1; rCt <= dt.Columns.Count; rCt++) {
-                    row[rCt - 1] = Convert.ToString(range.Cells[cCt, rCt].Value2);
+                for (colIndex = 1; colIndex <= dt.Columns.Count; colIndex++) {
+                    row[colIndex - 1] = Convert.ToString(range.Cells[rowIndex, colIndex].Value2);
                 }
-                cCt++;
+                rowIndex++;
                 dt.Rows.Add(row);
             }
             return dt;
@@ -543,25 +542,25 @@ namespace FastqParser
             System.Data.DataTable dt = new DataTable();
             Microsoft.Office.Interop.Excel.Range range = sheet.UsedRange;
             dt.TableName = tablename;
-            int rCt = 1;
-            int cCt = 1;
+            int colIndex = 1;
+            int rowIndex = 1;
 
             if (TopRowAsFields) {
-                while (range.Cells[cCt, rCt].Value2 != null){ 
-                    dt.Columns.Add(range.Cells[cCt, rCt].Value2);
-                    rCt++;
+                while (range.Cells[rowIndex, colIndex].Value2 != null){ 
+                    dt.Columns.Add(range.Cells[rowIndex, colIndex].Value2);
+                    colIndex++;
                 }
-                cCt = 2;
-                rCt = 1;
+                rowIndex = 2;
+                colIndex = 1;
             }
 
-            while (range.Cells[cCt, 1].Value2 != null){ 
+            while (range.Cells[rowIndex, 1].Value2 != null){ 
                 DataRow row = dt.NewRow();
 
-                for (rCt = 1; rCt <= dt.Columns.Count; rCt++) {
-                    row[rCt - 1] = Convert.ToString(range.Cells[cCt, rCt].Value2);
+                for (colIndex = 1; colIndex <= dt.Columns.Count; colIndex++) {
+                    row[colIndex - 1] = Convert.ToString(range.Cells[rowIndex, colIndex].Value2);
                 }
-                cCt++;
+                rowIndex++;
                 dt.Rows.Add(row);
             }
             return dt;
