@@ -360,15 +360,15 @@ namespace FastqParser
                     DataRow dr = dt.NewRow();
 
                     //first line
-                    var col1 = line.Replace("@", "");
+                    var header = line.Replace("@", "");
                     //second line
-                    var col2 = rdr.ReadLine();
+                    var seq = rdr.ReadLine();
                     //third line
-                    var col3 = rdr.ReadLine();
+                    var comm = rdr.ReadLine();
                     //fourth line
-                    var col4 = rdr.ReadLine();
+                    var qual = rdr.ReadLine();
 
-                    dr.ItemArray = new object[] { col1, col2, col3, col4 };
+                    dr.ItemArray = new object[] { header, seq, comm, qual };
                     dt.Rows.Add(dr);
                 }
             }
