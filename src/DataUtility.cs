@@ -281,9 +281,9 @@ namespace FastqParser
             }
 
             // Flushes the last record; an empty file adds none.
-            DataRow rowlast = dt.NewRow();
-            rowlast.ItemArray = new object[] { key, sb.ToString() };
             if (key != null || sb.Length > 0) {
+                DataRow rowlast = dt.NewRow();
+                rowlast.ItemArray = new object[] { key, sb.ToString() };
                 dt.Rows.Add(rowlast);
             }
             sb.Clear();
